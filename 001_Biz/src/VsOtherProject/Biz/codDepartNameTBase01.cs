@@ -1,0 +1,16 @@
+using codDepartNameT.DAT;
+
+namespace codDepartNameT.Biz
+{
+    public class codDepartNameTBase01
+    {
+        #region "系統"
+        public int getSystemNo(int tmpDefault_Year,string tmpConnectionTxt)
+        {
+            codDepartNameT01 tmpcodDepartNameT01 = new codDepartNameT01();
+            int ResultNo = tmpcodDepartNameT01.getSystemNo(tmpDefault_Year, tmpConnectionTxt);
+            return ResultNo;
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,16 @@
+using AutoMapper;
+
+using codDepartNameT.Domain;
+using codDepartNameT.Domain.DTOs;
+
+namespace codDepartNameT.Interface.AutoMapperProfile
+{
+    public class codDepartNameProfile : Profile
+    {
+        protected override void Configure()
+        {
+            Mapper.CreateMap<codDepartName, codDepartNameDTO>();
+            Mapper.CreateMap<codDepartNameDTO, codDepartName>();
+        }
+    }
+}

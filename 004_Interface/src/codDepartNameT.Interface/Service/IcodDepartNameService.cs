@@ -1,0 +1,11 @@
+using Core.Services;
+
+
+
+namespace codDepartNameT.Interface.Service
+{
+    public interface IcodDepartNameService
+    {
+        int DeleteDataByKeys(string pdptCode);
+    }
+}
