@@ -7,10 +7,10 @@ namespace codDepartNameT.Interface.AutoMapperProfile
 {
     public class codDepartNameProfile : Profile
     {
-        protected override void Configure()
+        public codDepartNameProfile()
         {
-            Mapper.CreateMap<codDepartName, codDepartNameDTO>();
-            Mapper.CreateMap<codDepartNameDTO, codDepartName>();
+            CreateMap<codDepartName, codDepartNameDTO>();
+            CreateMap<codDepartNameDTO, codDepartName>();
         }
     }
 }

@@ -2,10 +2,11 @@ namespace codDepartNameT.Repository
 {
     using Core.Repository;
     using codDepartNameT.Domain;
+    using codDepartNameT.Interface.Repository;
     using System;
     using MyLibrary;
 
-    public class codDepartNameRepository : GenericADORepository<codDepartName>, IDisposable
+    public class codDepartNameRepository : GenericADORepository<codDepartName>, IcodDepartNameRepository, IDisposable
     {
         public codDepartNameRepository(string pConnectionString, string pProviderName)
             : base(pConnectionString, pProviderName)

@@ -1,0 +1,4 @@
+CREATE TABLE actWay (
+	acwYear INT NOT NULL,
+	acwNo INT NOT NULL
+);

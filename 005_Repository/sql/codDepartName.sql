@@ -1,0 +1,22 @@
+CREATE TABLE codDepartName (
+	dptCode NVARCHAR(20) NOT NULL PRIMARY KEY,
+	dptName NVARCHAR(100) NULL,
+	dptLevel NVARCHAR(10) NULL,
+	dptBgtFlag NVARCHAR(1) NULL,
+	dptWorkFlag NVARCHAR(1) NULL,
+	depCtrlAllFlag NVARCHAR(1) NULL,
+	dptTeamFlag NVARCHAR(1) NULL,
+	teaCode NVARCHAR(20) NULL,
+	dptAliasNo NVARCHAR(20) NULL,
+	dptAliasName NVARCHAR(100) NULL,
+	dptCreateDate DATETIME NULL,
+	dptStopFlag NVARCHAR(1) NULL,
+	dptStopDate DATETIME NULL,
+	ageAgentNo NVARCHAR(20) NULL,
+	dptYear INT NOT NULL,
+	dptChildCnt INT NULL,
+	dptFax NVARCHAR(30) NULL,
+	dptOrderNo INT NULL,
+	dptParentCode NVARCHAR(20) NULL,
+	dptTel NVARCHAR(30) NULL
+);
