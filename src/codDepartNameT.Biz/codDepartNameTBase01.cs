@@ -8,8 +8,7 @@ namespace codDepartNameT.Biz
         public int getSystemNo(int tmpDefault_Year,string tmpConnectionTxt)
         {
             codDepartNameT01 tmpcodDepartNameT01 = new codDepartNameT01();
-            int ResultNo = tmpcodDepartNameT01.getSystemNo(tmpDefault_Year, tmpConnectionTxt);
-            return ResultNo;
+            return tmpcodDepartNameT01.getSystemNo(tmpDefault_Year, tmpConnectionTxt);
         }
         #endregion
     }

@@ -6,7 +6,7 @@ namespace codDepartNameT.DAT
 {
 	public class codDepartNameT01
 	{
-		#region 1 główn
+		#region "系統"
 
 		//# 00 取得系統編號 ###########################
 		public int getSystemNo(int tmpDefault_Year,

@@ -28,8 +28,6 @@ namespace codDepartNameT.Service
         {
             using (TransactionScope ts = new TransactionScope())
             {
-                Transaction thisTransaction = Transaction.Current;
-
                 int result = 0;
 
                 try
@@ -100,8 +98,8 @@ namespace codDepartNameT.Service
                         List<codDepartName> dataForDelete = new List<codDepartName>();
                         foreach (var item in iEditData)
                         {
-                            var dbItem = pDataModels.Where(x => x.dptCode == item.dptCode).FirstOrDefault();
-                            if (dbItem == null)
+                            var modelItem = pDataModels.Where(x => x.dptCode == item.dptCode).FirstOrDefault();
+                            if (modelItem == null)
                             {
                                 codDepartName NewDelItem = new codDepartName
                                 {
@@ -196,7 +194,7 @@ namespace codDepartNameT.Service
         public IEnumerable<codDepartNameDTO> SelectDataWithSearchByPage(Dictionary<string, string> pSearchValue, int pPageIndex, int pPageSize, out int pTotalCount)
         {
             //使用預設的 order by sql
-            return SelectDataWithSearchByPage(pSearchValue, "A.dptCode " + " DESC", pPageIndex, pPageSize, out pTotalCount);
+            return SelectDataWithSearchByPage(pSearchValue, "A.dptCode DESC", pPageIndex, pPageSize, out pTotalCount);
         }
 
         /// <summary>

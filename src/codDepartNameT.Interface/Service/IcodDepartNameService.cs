@@ -1,6 +1,3 @@
-
-
-
 namespace codDepartNameT.Interface.Service
 {
     public interface IcodDepartNameService
